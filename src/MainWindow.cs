@@ -424,7 +424,7 @@ namespace DataViewer
                 {
                     dataGrid.Columns[i].Header = dictionary.Translate("Time");
                     dataGrid.Columns[i].MinWidth = 120;
-                    dataGrid.Columns[i].CellStyle = cellStyle;
+                    dataGrid.Columns[i].CellStyle = timeCellStyle;
                 }
                 else
                 {
