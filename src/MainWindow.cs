@@ -94,6 +94,8 @@ namespace DataViewer
                 else
                     cbNrOfRecords.SelectedIndex = 0;
 
+                // The fallback is stored too, because CreateDataTable indexes NumbersOfRecords with it.
+                ldData.dataTableViewSettings.nrOfRecordsFilterIndex = cbNrOfRecords.SelectedIndex;
                 cbNrOfRecords.SelectionChanged += cbNrOfRecords_SelectionChanged;
             }
 
@@ -561,9 +563,8 @@ namespace DataViewer
                 if (new SetNewValue().ShowWindow(out double newValue))
                 {
                     // Set selected
-                    List<ChannelViewType> changedChannels = new List<ChannelViewType>();
-                    int lowestIndex = -1;
-                    int highestIndex = -1;
+                    bool saved = false;
+                    bool failed = false;
 
                     // Find channel and indexes
                     foreach (DataGridCellInfo cellInfo in dgTable.SelectedCells)
@@ -574,44 +575,37 @@ namespace DataViewer
                             DataRowView dRow = cellInfo.Item as DataRowView;
                             if (dRow != null)
                             {
-                                // The grid cell is updated right away. The database write below
-                                // covers the whole id range per channel.
-                                dRow.Row[iChannel] = ConvertDouble.ToString(newValue, 10);
                                 ChannelViewType channel = ldData.channelList[iChannel - 2];
                                 int logIndex = int.Parse((string)dRow.Row[0]);
 
-                                if (!changedChannels.Contains(channel))
-                                    changedChannels.Add(channel);
-
-                                // One contiguous id range is collected, from the lowest to the
-                                // highest selected id across all changed channels. Every row in
-                                // that range is overwritten for each changed channel, including
-                                // rows that were not selected or are hidden by the filter.
-                                if (logIndex < lowestIndex || lowestIndex == -1)
-                                    lowestIndex = logIndex;
-
-                                if (logIndex > highestIndex || highestIndex == -1)
-                                    highestIndex = logIndex;
+                                // Only the selected cell's id is written for its channel, and the
+                                // grid cell shows the new value only once the database has taken it.
+                                // After a failed write the remaining cells are not tried.
+                                if (ModifyData(channel, (float)newValue, logIndex, logIndex))
+                                {
+                                    dRow.Row[iChannel] = ConvertDouble.ToString(newValue, 10);
+                                    saved = true;
+                                }
+                                else
+                                {
+                                    failed = true;
+                                    break;
+                                }
                             }
                         }
                     }
 
-                    // Modify db values of selected range
-                    if (changedChannels.Any() && lowestIndex != -1 && highestIndex != -1)
-                    {
-                        foreach (ChannelViewType c in changedChannels)
-                        {
-                            ModifyData(c, (float)newValue, lowestIndex, highestIndex);
-                        }
-
+                    if (saved)
                         SetVirtualChannels.RefreshChartViews();
-                    }
+
+                    if (failed)
+                        MessageBox.Show(dictionary.Translate("NewValueNotSaved"), dictionary.Translate("WindowTitleDataTableView"), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
             }
         }
 
-        static public void ModifyData(ChannelViewType channel, float newValue, int from, int to)
+        static public bool ModifyData(ChannelViewType channel, float newValue, int from, int to)
         {
             try
             {
@@ -622,10 +616,12 @@ namespace DataViewer
                 // for example 3,5 becomes 3.5. The column written is the channel name with the
                 // suffix "_1".
                 DB.UpdateInTable(connectionString, Instance.mainData.SQLDatabaseName, dataTableName, channel.channelName + "_1", newValue.ToString().Replace(",", "."), from, to);
+                return true;
             }
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.ToString());
+                return false;
             }
         }
 
