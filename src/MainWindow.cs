@@ -126,7 +126,7 @@ namespace DataViewer
                 {
                     // The short pause gives the bind on the UI thread a moment before the window
                     // closes in quick-report mode.
-                    System.Threading.Thread.Sleep(100);
+                    Thread.Sleep(100);
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         this.Close();
@@ -167,7 +167,7 @@ namespace DataViewer
 
             string dataTableName = DB.GetDataTableName(channelList[0].identifier, channelList[0].unitConnection);
             List<int> idList = new List<int>();
-            MainWindow.RecordFilterType recFilter = cbFilter.SelectedItem as MainWindow.RecordFilterType;
+            RecordFilterType recFilter = cbFilter.SelectedItem as RecordFilterType;
 
             // Ids are read only when the stop time is after the start time. Otherwise idList stays
             // empty and the grid is bound to a table with no rows.
@@ -462,7 +462,7 @@ namespace DataViewer
             // For a job still running (no stop time), a refresh extends the range to the current
             // moment.
             if (databaseList[currentDbIndex].jobList[currentJobIndex].stopJob == default(DateTime))
-                dtpStopTime.Value = System.DateTime.Now;
+                dtpStopTime.Value = DateTime.Now;
 
             RunDataTableView();
         }
