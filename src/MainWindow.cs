@@ -73,13 +73,13 @@ namespace DataViewer
             if (cbFilter.SelectedIndex == -1)
             {
                 // If the saved index is out of range for the current list, the code falls back to
-                // item 8 when it exists, or to the first item otherwise.
+                // the default item when it exists, or to the first item otherwise.
                 if (ldData.dataTableViewSettings.recordPeriodFilterIndex < cbFilter.Items.Count)
                     cbFilter.SelectedIndex = ldData.dataTableViewSettings.recordPeriodFilterIndex;
                 else
                 {
-                    if (cbFilter.Items.Count > 8)
-                        cbFilter.SelectedIndex = 8;
+                    if (cbFilter.Items.Count > MyGlobals.defaultRecordPeriodFilterIndex)
+                        cbFilter.SelectedIndex = MyGlobals.defaultRecordPeriodFilterIndex;
                     else
                         cbFilter.SelectedIndex = 0;
                 }
