@@ -65,7 +65,7 @@ namespace dmslib
     {
         public static double ToDouble(float value, int digits)
         {
-            return Math.Round((double)value, digits);
+            return Math.Round(value, digits);
         }
 
         // Both "," and "." are taken as the decimal separator, whatever the culture.
